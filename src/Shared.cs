@@ -37,7 +37,7 @@ namespace Dorrovia {
   public static string Resource(string name) { using (Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream(name)) using (StreamReader reader=new StreamReader(stream)) return reader.ReadToEnd(); }
   public static Image Logo() { using (Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("logo.png")) return new Bitmap(Image.FromStream(stream)); }
   public static string SafeName(string value) { string safe=new String((value??"").Select(c=>char.IsLetterOrDigit(c)||c=='-'||c=='_'?c:'_').ToArray()).Trim('_'); return safe.Length==0?"Case":safe.Substring(0,Math.Min(64,safe.Length)); }
-  public static string Under(string root,string relative) { if(string.IsNullOrWhiteSpace(relative)||Path.IsPathRooted(relative)||relative.IndexOf(':')>=0||relative.IndexOf('\0')>=0) throw new IOException("Invalid relative path."); string full=Path.GetFullPath(Path.Combine(root,relative.Replace('/',Path.DirectorySeparatorChar))); string boundary=Path.GetFullPath(root).TrimEnd('\\')+"\\"; if(!full.StartsWith(boundary,StringComparison.OrdinalIgnoreCase)) throw new IOException("Path leaves the selected folder."); return full; }
+  public static string Under(string root,string relative) { if(string.IsNullOrWhiteSpace(relative)||Path.IsPathRooted(relative)||relative.IndexOf(':')>=0||relative.IndexOf('\0')>=0) throw new IOException("Invalid relative path."); string full=Path.GetFullPath(Path.Combine(root,relative.Replace('/',Path.DirectorySeparatorChar))); string boundary=Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar)+Path.DirectorySeparatorChar; if(!full.StartsWith(boundary,StringComparison.OrdinalIgnoreCase)) throw new IOException("Path leaves the selected folder."); return full; }
 
   public static string Quote(string s) {
    StringBuilder b=new StringBuilder("\""); int backslashes=0;
@@ -123,7 +123,7 @@ namespace Dorrovia {
   protected Button Browse(FlowLayoutPanel row,TextBox field) { Button b=Shared.Button("Browse…"); b.Click+=delegate { using(FolderBrowserDialog dialog=new FolderBrowserDialog()) { dialog.Description="Choose a local folder"; if(Directory.Exists(field.Text)) dialog.SelectedPath=field.Text; if(dialog.ShowDialog(this)==DialogResult.OK) field.Text=dialog.SelectedPath; } }; row.Controls.Add(b); return b; }
   protected void BeginWork() { Cancellation=new CancellationTokenSource(); Stop.Enabled=true; OpenFolder.Enabled=false; Report.Enabled=false; Progress.Value=0; }
   protected void EndWork() { Cancellation.Dispose(); Cancellation=null; Stop.Enabled=false; OpenFolder.Enabled=Directory.Exists(LastFolder); Report.Enabled=File.Exists(Path.Combine(LastFolder??"","report.html")); }
-  public void Preview(string file) { Show(); Application.DoEvents(); using(Bitmap image=new Bitmap(Width,Height)) { DrawToBitmap(image,new Rectangle(0,0,Width,Height)); image.Save(file); } Close(); }
+  public void Preview(string file) { Show(); Application.DoEvents(); using(Bitmap image=new Bitmap(Width,Height)) { using(Graphics g=Graphics.FromImage(image)) g.CopyFromScreen(Location,Point.Empty,Size); image.Save(file); } Close(); }
  }
 
  public class Tool {
