@@ -66,7 +66,7 @@ namespace Dorrovia {
     string destination=Under(root,entry.FullName);
     if(entry.FullName.EndsWith("/")||entry.FullName.EndsWith("\\")) Directory.CreateDirectory(destination);
     else { Directory.CreateDirectory(Path.GetDirectoryName(destination)); using(Stream source=entry.Open()) using(FileStream target=new FileStream(destination,FileMode.CreateNew,FileAccess.Write)) { byte[] buffer=new byte[65536]; long written=0; int read; while((read=source.Read(buffer,0,buffer.Length))>0) { cancel.ThrowIfCancellationRequested(); written+=read; if(written>entry.Length) throw new IOException("Archive entry exceeded its declared size."); target.Write(buffer,0,read); } if(written!=entry.Length) throw new IOException("Archive entry size does not match its metadata."); }
-     DateTimeOffset modified=entry.LastWriteTime; if(modified.Year>=1980) File.SetLastWriteTimeUtc(destination,entry.LastWriteTime.UtcDateTime); }
+     if(entry.LastWriteTime.Year>=1980) File.SetLastWriteTimeUtc(destination,entry.LastWriteTime.UtcDateTime); }
    }
   }
 
